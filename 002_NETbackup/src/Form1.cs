@@ -42,19 +42,24 @@ namespace NETbackup
             sParam6 = param6;
             InitializeComponent();
 
-            m_DelegateListBoxAddString = new DelegateListBoxAddString(ListBoxAddString);
-            m_DelegateIsItemChecked = new DelegateIsItemChecked(IsItemChecked);
-            m_DelegateEnableLAbel2 = new DelegateEnableLAbel2(EnableLabel2);
-            m_DelegateGetStartTime = new DelegateGetStartTime(GetStartTime);
-            m_DelegateGetEndTime = new DelegateGetEndTime(GetEndTime);
+            m_DelegateListBoxAddString = delegate(string s)
+            {
+                listBox1.Items.Add(s);
+                if (sCreateLogFile == "1")
+                    File.AppendAllText("NETbackup.log", s + Environment.NewLine);
+            };
+            m_DelegateIsItemChecked = delegate(int index) { return index < checkedListBox1.Items.Count && checkedListBox1.GetItemChecked(index); };
+            m_DelegateEnableLAbel2 = delegate(int value) { label2.Enabled = value == 1; };
+            m_DelegateGetStartTime = delegate { return dateTimePicker1.Value; };
+            m_DelegateGetEndTime = delegate { return dateTimePicker2.Value; };
             m_DelegateGetFilelistCount = new DelegateGetFilelistCount(GetFilelistCount);
-            m_DelegateFilelistCopy = new DelegateFilelistCopy(FilelistCopy);
-            m_DelegateIncrementProgBar = new DelegateIncrementProgBar(IncrementProgBar);
+            m_DelegateFilelistCopy = delegate(int index, int iRemoteDirIndex, RemoteFilesList[] rfl) { remoteFiles.CopyTo(0, rfl, 0, Math.Min(rfl.Length, remoteFiles.Count)); };
+            m_DelegateIncrementProgBar = delegate(int value) { progressBar1.Value = Math.Min(value, progressBar1.Maximum); };
             m_DelegateThreadFinished = new DelegateThreadFinished(ThreadFinished);
-            m_DelegateGetTextBox1 = new DelegateGetTextBox1(GetTextBox1);
-            m_DelegateGetTextBox3 = new DelegateGetTextBox3(GetTextBox3);
-            m_DelegateGetCheckStateCheckBox1 = new DelegateGetCheckStateCheckBox1(GetCheckStateCheckBox1);
-            m_DelegateSetLabel5 = new DelegateSetLabel5(SetLabel5);
+            m_DelegateGetTextBox1 = delegate { return textBox1.Text; };
+            m_DelegateGetTextBox3 = delegate { return textBox3.Text; };
+            m_DelegateGetCheckStateCheckBox1 = delegate { return checkBox1.CheckState; };
+            m_DelegateSetLabel5 = delegate(string s) { label5.Text = s; };
         }
 
         private void Form1_Load(object sender, EventArgs e)
@@ -137,11 +142,6 @@ namespace NETbackup
             return remoteFiles.Count;
         }
 
-        private void FilelistCopy(int index, int iRemoteDirIndex, RemoteFilesList[] rfl)
-        {
-            remoteFiles.CopyTo(0, rfl, 0, Math.Min(rfl.Length, remoteFiles.Count));
-        }
-
         public static string Download(string url, string destinationFolder)
         {
             try
@@ -161,58 +161,6 @@ namespace NETbackup
             }
         }
 
-        private void ListBoxAddString(string s)
-        {
-            listBox1.Items.Add(s);
-            if (sCreateLogFile == "1")
-                File.AppendAllText("NETbackup.log", s + Environment.NewLine);
-        }
-
-        private bool IsItemChecked(int index)
-        {
-            return index < checkedListBox1.Items.Count && checkedListBox1.GetItemChecked(index);
-        }
-
-        private void EnableLabel2(int value)
-        {
-            label2.Enabled = value == 1;
-        }
-
-        private DateTime GetStartTime()
-        {
-            return dateTimePicker1.Value;
-        }
-
-        private DateTime GetEndTime()
-        {
-            return dateTimePicker2.Value;
-        }
-
-        private void IncrementProgBar(int value)
-        {
-            progressBar1.Value = Math.Min(value, progressBar1.Maximum);
-        }
-
-        private string GetTextBox1()
-        {
-            return textBox1.Text;
-        }
-
-        private string GetTextBox3()
-        {
-            return textBox3.Text;
-        }
-
-        private CheckState GetCheckStateCheckBox1()
-        {
-            return checkBox1.CheckState;
-        }
-
-        private void SetLabel5(string s)
-        {
-            label5.Text = s;
-        }
-
         private void ThreadFinished()
         {
             button1.Enabled = true;
@@ -228,7 +176,7 @@ namespace NETbackup
             }
             catch (Exception ex)
             {
-                ListBoxAddString(ex.Message);
+                m_DelegateListBoxAddString(ex.Message);
                 return;
             }
             button1.Enabled = false;
