@@ -48,7 +48,13 @@ public class NETbackupTests : IClassFixture<DvrFtpServer>
         this.dvr = dvr;
         foreach (string camera in new[] { "0", "1", "2" })
             foreach (int seconds in new[] { -580, -60, 60, 1200 })
-                dvr.Record(camera, FormHelper.Recording(Start.AddSeconds(seconds), ".mp4"));
+                dvr.Record(camera, FormHelper.Recording(Start.AddSeconds(seconds + int.Parse(camera)), ".mp4"));
+    }
+
+    // the recordings of a DVR camera folder that the range picks: one in its lead, one inside it
+    static string[] InRange(int camera)
+    {
+        return new[] { FormHelper.Recording(Start.AddSeconds(camera - 60), ".mp4"), FormHelper.Recording(Start.AddSeconds(camera + 60), ".mp4") };
     }
 
     static Form1 Open(string tlcMask, string dest, bool camerasFromOne)
@@ -87,11 +93,9 @@ public class NETbackupTests : IClassFixture<DvrFtpServer>
         string[] messages = FormHelper.Messages(form);
         FormHelper.Close(form);
 
-        string[] inRange = { FormHelper.Recording(Start.AddSeconds(-60), ".mp4"), FormHelper.Recording(Start.AddSeconds(60), ".mp4") };
-        Assert.Equal(inRange, FormHelper.Files(dest + "RecStrm/0"));
+        Assert.Equal(InRange(0), FormHelper.Files(dest + "RecStrm/0"));
         Assert.Empty(FormHelper.Files(dest + "RecStrm/1"));
-        Assert.Equal(inRange, FormHelper.Files(dest + "RecStrm/2"));
-        Assert.Equal("camera 2", File.ReadAllText(dest + "RecStrm/2/" + inRange[0]));
+        Assert.Equal(InRange(2), FormHelper.Files(dest + "RecStrm/2"));
         Assert.True(File.Exists(dest + "ExPlayer.exe"));
         Assert.Contains(messages, m => m.StartsWith("Error: Could copy the file") && m.Contains("RTSPservice.exe"));
         Assert.StartsWith("4 MP4 Streams copyed", messages.Last());
@@ -108,8 +112,7 @@ public class NETbackupTests : IClassFixture<DvrFtpServer>
         string[] messages = FormHelper.Messages(form);
         FormHelper.Close(form);
 
-        Assert.Equal("camera 1", File.ReadAllText(dest + "RecStrm/0/" + FormHelper.Recording(Start.AddSeconds(60), ".mp4")));
-        Assert.Equal(2, FormHelper.Files(dest + "RecStrm/0").Length);
+        Assert.Equal(InRange(1), FormHelper.Files(dest + "RecStrm/0"));
         Assert.True(Directory.Exists(dest + "RecStrm/3"));
         Assert.Empty(FormHelper.Files(dest + "RecStrm/3"));
         Assert.StartsWith("2 MP4 Streams copyed", messages.Last());
