@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace NETbackup
@@ -21,4 +22,18 @@ namespace NETbackup
     public delegate void DelegateSetLabel5(string s);
 
     #endregion
+
+    public static class SmallThread
+    {
+        // Stop: il thread chiama il form con Invoke, quindi si attende processando i messaggi
+        public static void Stop(Thread worker, ManualResetEvent eventStop, ManualResetEvent eventStopped)
+        {
+            if (worker != null && worker.IsAlive)
+            {
+                eventStop.Set();
+                while (worker.IsAlive && !eventStopped.WaitOne(100, true))
+                    Application.DoEvents();
+            }
+        }
+    }
 }

@@ -65,15 +65,10 @@ namespace NVRbackup
             m_WorkerThread.Start();
         }
 
-        // Stop: il thread chiama il form con Invoke, quindi si attende processando i messaggi
+        // Stop
         private void button2_Click(object sender, EventArgs e)
         {
-            if (m_WorkerThread != null && m_WorkerThread.IsAlive)
-            {
-                m_EventStop.Set();
-                while (m_WorkerThread.IsAlive && !m_EventStopped.WaitOne(100, true))
-                    Application.DoEvents();
-            }
+            SmallThread.Stop(m_WorkerThread, m_EventStop, m_EventStopped);
             ThreadFinished();
         }
 
