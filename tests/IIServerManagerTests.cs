@@ -51,7 +51,7 @@ public class IIServerManagerTests
         Assert.Equal("*:21:", ftp.SelectSingleNode("bindings/binding[@protocol='ftp']/@bindingInformation").Value);
         Assert.Equal("SslAllow", ftp.SelectSingleNode("ftpServer/security/ssl/@dataChannelPolicy").Value);
         Assert.Equal("true", ftp.SelectSingleNode("ftpServer/security/authentication/anonymousAuthentication/@enabled").Value);
-        Assert.Equal("Read, Write", doc.SelectSingleNode("//location[@path='DorneVik_ftp']/system.ftpServer/security/authorization/add[@users='*' and @accessType='Allow']/@permissions").Value);
+        Assert.Equal("Read", doc.SelectSingleNode("//location[@path='DorneVik_ftp']/system.ftpServer/security/authorization/add[@users='*' and @accessType='Allow']/@permissions").Value);
         Assert.Equal("DorneVik_www|2", www.GetAttribute("name") + "|" + www.GetAttribute("id"));
         Assert.Equal(@"C:\Inetpub\wwwroot", www.SelectSingleNode("application/virtualDirectory/@physicalPath").Value);
         Assert.Equal("*:80:", www.SelectSingleNode("bindings/binding[@protocol='http']/@bindingInformation").Value);

@@ -79,7 +79,7 @@ namespace IIServerManagerTest {
 				ConfigurationElement ftpAuthElement = ftpAuthorizationCollection.CreateElement();
 				ftpAuthElement["accessType"] = "Allow";
 				ftpAuthElement["users"] = "*";
-				ftpAuthElement["permissions"] = "Read, Write";
+				ftpAuthElement["permissions"] = "Read";
 				ftpAuthorizationCollection.Add(ftpAuthElement);
 
 				Console.WriteLine("FTP created.");
@@ -169,7 +169,7 @@ namespace IIServerManagerTest {
 
 		public static void StartService(string serviceName, int timeoutMilliseconds)
 		{
-		  ServiceController service = new ServiceController(serviceName);
+		  using (ServiceController service = new ServiceController(serviceName)) {
 		    if (service.Status.Equals(ServiceControllerStatus.Running))
 		    {
 		      Console.WriteLine("StartService(" + serviceName + ") : IS ALREADY RUNNING");
@@ -190,11 +190,12 @@ namespace IIServerManagerTest {
 	            ManagementPath wmiPath = new ManagementPath(string.Format("Win32_Service.Name='{0}'", varServiceName));
 	              using (ManagementObject service1 = new ManagementObject(wmiPath))
 	                { // ChangeStartMode Automatic
-	                    int intReturnValue = (int)service1.InvokeMethod("ChangeStartMode", new object[] { "Automatic" });
+	                    int intReturnValue = Convert.ToInt32(service1.InvokeMethod("ChangeStartMode", new object[] { "Automatic" }));
 	                }
           	}
 		    }
 		    catch  { Console.WriteLine("StartService(" + serviceName + ") : ERROR"); }
+		  }
 		}
 	} // End Class
 }

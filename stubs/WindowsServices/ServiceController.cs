@@ -8,7 +8,7 @@ namespace System.ServiceProcess {
         Stopped = 1, StartPending, StopPending, Running, ContinuePending, PausePending, Paused
     }
 
-    public class ServiceController {
+    public class ServiceController : IDisposable {
         readonly string serviceName;
 
         public ServiceController(string name) {
@@ -27,6 +27,8 @@ namespace System.ServiceProcess {
                     throw new TimeoutException();
                 Thread.Sleep(100);
             }
+        }
+        public void Dispose() {
         }
     }
 }
