@@ -84,6 +84,10 @@ public class NETbackupTests : IClassFixture<DvrFtpServer>
         string dest = FormHelper.NewFolder(), kit = FormHelper.NewFolder();
         File.WriteAllText(kit + "ExPlayer.exe", "player");
         Environment.CurrentDirectory = kit;
+        // a file with no time in its name and a 2 GB recording, both outside the range
+        dvr.Record("0", "Thumbs.db");
+        using (FileStream big = File.Create(dvr.Root + "HD0/0/" + FormHelper.Recording(Start.AddSeconds(-900), ".mp4")))
+            big.SetLength(1L << 31);
         string[] args = { dvr.Address, "3", "0", "p4", dest, "p6", "1", "101", "14/11/2023", "22:23:00", "14/11/2023", "22:40:00" };
         Form1 form = FormHelper.Open<Form1>(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[] { args }));
         Assert.Equal(dvr.Address, FormHelper.OnUi(form, () => FormHelper.Control<TextBox>(form, "textBox3").Text));

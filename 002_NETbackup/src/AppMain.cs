@@ -11,13 +11,14 @@ namespace NETbackup
     {
         private string name = "";
         private DateTime filetime;
-        private int dim;
+        private long dim;
 
         public void SetName(string s)
         {
             this.name = s;
-            long ctime = long.Parse( s.Substring(0, 8),NumberStyles.AllowHexSpecifier);
-            this.filetime = CTimeToDate(ctime);
+            long ctime;
+            if (s.Length >= 8 && long.TryParse( s.Substring(0, 8),NumberStyles.AllowHexSpecifier, null, out ctime))
+                this.filetime = CTimeToDate(ctime);
         }
         public string GetName()
         {
@@ -25,11 +26,11 @@ namespace NETbackup
         }
 
 
-        public void SetDim(int d)
+        public void SetDim(long d)
         {
             this.dim = d;
         }
-        public int GetDim()
+        public long GetDim()
         {
             return this.dim;
         }

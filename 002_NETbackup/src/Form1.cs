@@ -130,12 +130,14 @@ namespace NETbackup
                     {
                         RemoteFilesList rfl = new RemoteFilesList();
                         rfl.SetName(entry[8]);
-                        rfl.SetDim(int.Parse(entry[4]));
+                        long dim;
+                        long.TryParse(entry[4], out dim);
+                        rfl.SetDim(dim);
                         remoteFiles.Add(rfl);
                     }
                 }
             }
-            catch (WebException)
+            catch (WebException ex) when ((ex.Response as FtpWebResponse)?.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
             {
                 // cartella della telecamera non presente sul DVR
             }

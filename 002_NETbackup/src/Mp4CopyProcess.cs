@@ -92,7 +92,10 @@ namespace NETbackup
                                         string sDownloadRet;
                                         sDownloadRet=Form1.Download("ftp://"+(string)m_form.Invoke(m_form.m_DelegateGetTextBox3)+(string)m_form.sRemoteDirs[i] +(iCam + iPlusSize)+"/"+elem.GetName(), m_form.Invoke(m_form.m_DelegateGetTextBox1) + "RecStrm\\" + (iCamBase + iCam) + "\\");
                                         if (sDownloadRet != "Download complete.")
+                                        {
                                             m_form.Invoke(m_form.m_DelegateListBoxAddString, new object[] { sDownloadRet });
+                                            iDown = -1;
+                                        }
                                         m_form.Invoke(m_form.m_DelegateSetLabel5, new object[] { "File " + (iCamBase + iCam)  + @"\" + elem.GetName() + " : Copia OK" });
                                         System.Threading.Thread.Sleep(1);
 
@@ -114,13 +117,15 @@ namespace NETbackup
 
                             }
                         }
-                        iDown = 1;
+                        if (iDown == 0)
+                            iDown = 1;
 
                     
                     }
                     catch (Exception ex)
                     {
                      System.Windows.Forms.MessageBox.Show("Exception in downloading process : " + ex.Message);
+                     iDown = -1;
 
 
                     }
