@@ -21,6 +21,7 @@ public class NVRbackupTests
             foreach (int seconds in new[] { -600, -60, 60, 1200 })
                 File.WriteAllText(nvr + folder + "/" + FormHelper.Recording(Start.AddSeconds(seconds), ".mp4"), folder);
             File.WriteAllText(nvr + folder + "/" + FormHelper.Recording(Start.AddSeconds(120), ".avi"), folder);
+            File.WriteAllText(nvr + folder + "/Thumbs.db", folder);
         }
         Environment.CurrentDirectory = kit;
         Form1 form = FormHelper.Open<Form1>(() => typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[] { args }));
@@ -51,13 +52,16 @@ public class NVRbackupTests
     public void CopiesTickedChannelsInRangeAndThePlayerKit()
     {
         File.WriteAllText(kit + "ExPlayer.exe", "player");
-        Form1 form = Open(new[] { "3" }, 2);
+        Form1 form = Open(new[] { "4" }, 2);
+        // channel 3 has no folder on the NVR
+        FormHelper.OnUi(form, () => { FormHelper.Control<CheckedListBox>(form, "checkedListBox1").SetItemChecked(3, true); return null; });
         string text = Copy(form);
         string[] messages = FormHelper.Messages(form);
         FormHelper.Close(form);
 
         Assert.Equal(new[] { Lead, InRange }, FormHelper.Files(dest + "RecStrm/2"));
         Assert.False(Directory.Exists(dest + "RecStrm/0"));
+        Assert.Empty(FormHelper.Files(dest + "RecStrm/3"));
         Assert.Equal("2", File.ReadAllText(dest + "RecStrm/2/" + InRange));
         Assert.True(File.Exists(dest + "ExPlayer.exe"));
         Assert.Contains(messages, m => m.StartsWith("Error: Could copy the file") && m.Contains("RTSPservice.exe"));

@@ -49,15 +49,15 @@ namespace NVRbackup
 
                     diTgtFolder = new DirectoryInfo((string)m_form.Invoke(m_form.m_DelegateGetTextBox2) + @"\" + (m_form.iBaseCameraPath + i).ToString());
 
-                    FileInfo[] allFiles = diTgtFolder.GetFiles();
+                    FileInfo[] allFiles = diTgtFolder.Exists ? diTgtFolder.GetFiles() : new FileInfo[0];
 
                     foreach (FileInfo fi in allFiles)
                     {
                         DateTime FileTime = GetFileTimeFromName(fi.Name);
                         TimeSpan TimeDiff = startTime.Subtract(FileTime);
 
-                        if ((fi.Extension == m_form.sAvi && DateTime.Compare(FileTime, startTime) >= 0
-                            && DateTime.Compare(FileTime, endTime) <= 0)  || (TimeDiff.TotalSeconds > 0 && TimeDiff.TotalSeconds < 512)) 
+                        if (fi.Extension == m_form.sAvi && ((DateTime.Compare(FileTime, startTime) >= 0
+                            && DateTime.Compare(FileTime, endTime) <= 0)  || (TimeDiff.TotalSeconds > 0 && TimeDiff.TotalSeconds < 512))) 
                         {
                             iFileCount++;
                             m_form.Invoke(m_form.m_DelegateIncrementProgBar, iFileCount);
@@ -188,7 +188,9 @@ namespace NVRbackup
 
         DateTime GetFileTimeFromName(string filename)
         {
-            long longval = long.Parse(filename.Substring(0, 8), System.Globalization.NumberStyles.AllowHexSpecifier);
+            long longval;
+            if (filename.Length < 8 || !long.TryParse(filename.Substring(0, 8), System.Globalization.NumberStyles.AllowHexSpecifier, null, out longval))
+                return DateTime.MinValue;
             TimeSpan ts = TimeSpan.FromTicks(longval * 10000000);
             DateTime newtime = new DateTime(1970, 1, 1).Add(ts);
             return TimeZone.CurrentTimeZone.ToLocalTime(newtime);
