@@ -40,7 +40,7 @@ namespace WSdiscoveryMIX {
 
         public Discoverer() {
 
-            myDebugLog = new System.IO.FileStream(@".\myDebugLog.txt", System.IO.FileMode.OpenOrCreate );
+            myDebugLog = new System.IO.FileStream(@".\myDebugLog.txt", System.IO.FileMode.Create );
             myListener = new TextWriterTraceListener(myDebugLog);
 
             Trace.Listeners.Add(myListener);
@@ -79,8 +79,10 @@ namespace WSdiscoveryMIX {
             Trace.WriteLine("OnFindProgressChanged() +");
             Trace.WriteLine(e.EndpointDiscoveryMetadata.Address.ToString());
 
-            this.onvifDevAddr.Add(e.EndpointDiscoveryMetadata.ListenUris.ElementAt(e.EndpointDiscoveryMetadata.ListenUris.Count-1).Authority);
-            this.onvifDevService.Add(e.EndpointDiscoveryMetadata.ListenUris.ElementAt(e.EndpointDiscoveryMetadata.ListenUris.Count-1));
+            if (e.EndpointDiscoveryMetadata.ListenUris.Count > 0) {
+                this.onvifDevAddr.Add(e.EndpointDiscoveryMetadata.ListenUris.ElementAt(e.EndpointDiscoveryMetadata.ListenUris.Count-1).Authority);
+                this.onvifDevService.Add(e.EndpointDiscoveryMetadata.ListenUris.ElementAt(e.EndpointDiscoveryMetadata.ListenUris.Count-1));
+            }
 
             for (int i=0; i< e.EndpointDiscoveryMetadata.Scopes.Count;i++) {
                 Trace.WriteLine(e.EndpointDiscoveryMetadata.Scopes.ElementAt(i).ToString());
