@@ -5,8 +5,8 @@ using System.Management;
 
 namespace IIServerManagerTest {
     class Program {
-    	private static object seWWWSiteName = "DorneVik_www";
-    	private static object seFTPSiteName = "DorneVik_ftp";
+    	private static string wwwSiteName = "DorneVik_www";
+    	private static string ftpSiteName = "DorneVik_ftp";
 
         static void Main(string[] args) {
 			/// START && Wait until W3SVC is running
@@ -33,7 +33,7 @@ namespace IIServerManagerTest {
 				ConfigurationSection sitesSection = appHostConfig.GetSection("system.applicationHost/sites");
 				ConfigurationElementCollection sitesCollection = sitesSection.GetCollection();
 				ConfigurationElement siteElement = sitesCollection.CreateElement("site");
-				siteElement["name"] = seFTPSiteName.ToString();
+				siteElement["name"] = ftpSiteName;
 				siteElement["id"] = 1;
 				siteElement["serverAutoStart"] = true;
 
@@ -73,7 +73,7 @@ namespace IIServerManagerTest {
 				sitesCollection.Add(siteElement);
 
             /// FTP - authorization
-				ConfigurationSection ftpAuthSection = appHostConfig.GetSection("system.ftpServer/security/authorization", seFTPSiteName.ToString());
+				ConfigurationSection ftpAuthSection = appHostConfig.GetSection("system.ftpServer/security/authorization", ftpSiteName);
 			    ConfigurationElementCollection ftpAuthorizationCollection = ftpAuthSection.GetCollection();
 
 				ConfigurationElement ftpAuthElement = ftpAuthorizationCollection.CreateElement();
@@ -87,7 +87,7 @@ namespace IIServerManagerTest {
 			/// WWW
 				Console.WriteLine("Creating WWW site...");
 				ConfigurationElement wwwsiteElement = sitesCollection.CreateElement("site");
-				wwwsiteElement["name"] = seWWWSiteName.ToString();
+				wwwsiteElement["name"] = wwwSiteName;
 				wwwsiteElement["id"] = 2;
 				wwwsiteElement["serverAutoStart"] = true;
 
@@ -161,7 +161,7 @@ namespace IIServerManagerTest {
     				Configuration appHostConfig = mgr.GetApplicationHostConfiguration();
 
 					Console.WriteLine("CGI ...");
-				    ConfigurationSection configSection = appHostConfig.GetSection("system.webServer/cgi", seWWWSiteName.ToString());
+				    ConfigurationSection configSection = appHostConfig.GetSection("system.webServer/cgi", wwwSiteName);
 				    configSection["createCGIWithNewConsole"] = true;
 				    mgr.CommitChanges();
 	      	}
@@ -185,12 +185,11 @@ namespace IIServerManagerTest {
 
 			      Console.WriteLine("StartService(" + serviceName + ") : NOW IS RUNNING");
           	{
-	            string varServiceName = serviceName;
 	            // The ManagementPath determines the path to the WMI service object in WMI.
-	            ManagementPath wmiPath = new ManagementPath(string.Format("Win32_Service.Name='{0}'", varServiceName));
-	              using (ManagementObject service1 = new ManagementObject(wmiPath))
+	            ManagementPath wmiPath = new ManagementPath(string.Format("Win32_Service.Name='{0}'", serviceName));
+	              using (ManagementObject wmiService = new ManagementObject(wmiPath))
 	                { // ChangeStartMode Automatic
-	                    int intReturnValue = Convert.ToInt32(service1.InvokeMethod("ChangeStartMode", new object[] { "Automatic" }));
+	                    int intReturnValue = Convert.ToInt32(wmiService.InvokeMethod("ChangeStartMode", new object[] { "Automatic" }));
 	                }
           	}
 		    }
