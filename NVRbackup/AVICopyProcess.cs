@@ -56,7 +56,7 @@ namespace NVRbackup
                         DateTime FileTime = GetFileTimeFromName(fi.Name);
                         TimeSpan TimeDiff = startTime.Subtract(FileTime);
 
-                        if (fi.Extension == m_form.sAvi && ((DateTime.Compare(FileTime, startTime) >= 0
+                        if (fi.Extension == m_form.sMp4 && ((DateTime.Compare(FileTime, startTime) >= 0
                             && DateTime.Compare(FileTime, endTime) <= 0)  || (TimeDiff.TotalSeconds > 0 && TimeDiff.TotalSeconds < 512))) 
                         {
                             iFileCount++;

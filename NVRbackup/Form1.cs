@@ -8,7 +8,7 @@ namespace NVRbackup
     public partial class Form1 : Form
     {
         public int nNumCanali, iBaseCameraPath, bDornevikDVR;
-        public string sAvi = ".mp4";
+        public string sMp4 = ".mp4";
 
         public DelegateEnableLAbel2 m_DelegateEnableLAbel2;
         public DelegateGetStartTime m_DelegateGetStartTime;
