@@ -57,8 +57,7 @@ namespace NETbackup
             get
             {
                 bool created;
-                bool owns = true;
-                appMutex = new Mutex(owns, "NETbackup.exe", out created);
+                appMutex = new Mutex(true, "NETbackup.exe", out created);
                 return created;
             }
         }

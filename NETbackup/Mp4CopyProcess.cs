@@ -9,7 +9,7 @@ namespace NETbackup
     public class Mp4CopyProcess
     {
         private const int NUMERO_TELECAMERE_MAX = 64;
-		private const string sAvi = ".mp4";
+		private const string sMp4 = ".mp4";
         private ManualResetEvent m_EventStop, m_EventStopped;
         private Form1 m_form;
 
@@ -31,7 +31,7 @@ namespace NETbackup
             int iDown = 0, iCopyFile = 0;
             int iCam, i;
             DateTime startDateTime = (DateTime)m_form.Invoke(m_form.m_DelegateGetStartTime);
-            DateTime endDateTime = (DateTime)m_form.Invoke(m_form.m_DelegateGetEndTime); ;
+            DateTime endDateTime = (DateTime)m_form.Invoke(m_form.m_DelegateGetEndTime);
             int iCamBase = 0;
             System.IO.DirectoryInfo dirinfo;
             int iFileCount;
@@ -90,7 +90,7 @@ namespace NETbackup
                                         m_form.Invoke(m_form.m_DelegateSetLabel5, new object[] { "Copia file " + iCopyFile + " : " + elem.GetName()});
                                  
                                         string sDownloadRet;
-                                        sDownloadRet=Form1.Download("ftp://"+(string)m_form.Invoke(m_form.m_DelegateGetTextBox3)+(string)m_form.sRemoteDirs[i] +(iCam + iPlusSize)+"/"+elem.GetName(), m_form.Invoke(m_form.m_DelegateGetTextBox1) + "RecStrm\\" + (iCamBase + iCam) + "\\");
+                                        sDownloadRet=Form1.Download("ftp://"+(string)m_form.Invoke(m_form.m_DelegateGetTextBox3)+m_form.sRemoteDirs[i] +(iCam + iPlusSize)+"/"+elem.GetName(), m_form.Invoke(m_form.m_DelegateGetTextBox1) + "RecStrm\\" + (iCamBase + iCam) + "\\");
                                         if (sDownloadRet != "Download complete.")
                                         {
                                             m_form.Invoke(m_form.m_DelegateListBoxAddString, new object[] { sDownloadRet });
@@ -100,7 +100,7 @@ namespace NETbackup
                                         System.Threading.Thread.Sleep(1);
 
                                      }
-                                    if (m_EventStop.WaitOne((int)0, true))
+                                    if (m_EventStop.WaitOne(0, true))
                                     {
                                         //Ricevuto segnale di fine
                                         m_form.Invoke(m_form.m_DelegateSetLabel5, new object[] { "Backup session Aborted" });   
